@@ -18,7 +18,7 @@ public static class BeaconGaze
     /// Built once with Init() and reused for every entity. Additive blending on the right arm only,
     /// so the pose layers over whatever the player is already doing.
     /// </summary>
-    private static readonly AnimationMetaData GazeAnim = new()
+    private static readonly AnimationMetaData GazeAnim = new AnimationMetaData()
     {
         Code = EyeShieldAnimationCode,
         Animation = EyeShieldAnimationCode,

@@ -1,3 +1,4 @@
+using Vintagestory.API.Common.Entities;
 using Vintagestory.API.MathTools;
 
 namespace Seamarks.Beacon;
@@ -36,6 +37,51 @@ public static class BeaconVisibility
         // For example, light 16 and observer 4 give 6 * (4 + 2) = 36 blocks, plus the intensity
         // bonus.
         return RangeConstant * (MathF.Sqrt(lightTerm) + MathF.Sqrt(observerTerm)) + intensityRangeBonus;
+    }
+
+    /// <summary>Max reachable range of the given beacon: its light height is its Y above sea level plus
+    /// its tier's tower bonus, and its intensity bonus that of IntensityRangeBonus.</summary>
+    public static float MaxRange(BeaconInfo info, int seaLevel, float observerHeightAboveSeaLevel)
+    {
+        var archetype = BeaconArchetypeData.ByTier[(int)info.Tier];
+        return MaxRange(info.Pos.Y - seaLevel + archetype.TowerHeightBonus, observerHeightAboveSeaLevel, IntensityRangeBonus(info));
+    }
+
+    /// <summary>The tier's base bonus, plus its plates' bonus, plus the prism's where the tier takes one.
+    /// This is also the length of a fixed prism's beam.</summary>
+    private static float IntensityRangeBonus(BeaconInfo info)
+    {
+        var archetype = BeaconArchetypeData.ByTier[(int)info.Tier];
+        return archetype.BaseIntensityRangeBonus
+            + archetype.PlateRangeBonus(info.PlateMetal, info.PlateCount)
+            + (info.HasPrism && archetype.SupportsPrism ? archetype.PrismRangeBonus : 0f);
+    }
+
+    /// <summary>How much of the beacon's light reaches the given eye: 1 for a beacon that lights all
+    /// around (no directional beam, no prism, or a turning prism). A fixed prism beams along HeadingRad
+    /// (the yaw of EntityPos.GetViewVector): within DirectionalBeamHalfAngleRad of it the factor is 1 up
+    /// to DirectionalBeamFullBrightFraction of the beam's length, then falls linearly to 0 at that
+    /// length; outside the beam it is 0. It never falls below CloseRangeBeamFactor.</summary>
+    public static float DirectionalBeamFactor(BeaconInfo info, Vec3d eyePos)
+    {
+        var archetype = BeaconArchetypeData.ByTier[(int)info.Tier];
+        if (!archetype.SupportsDirectionalBeam || !info.HasPrism || info.MechanicalActive) return 1f;
+
+        double dx = eyePos.X - (info.Pos.X + 0.5);
+        double dy = eyePos.Y - (info.Pos.Y + 0.5);
+        double dz = eyePos.Z - (info.Pos.Z + 0.5);
+        double distance = Math.Sqrt(dx * dx + dy * dy + dz * dz);
+        double horizontal = Math.Sqrt(dx * dx + dz * dz);
+
+        float beam = 0f;
+        Vec3f heading = EntityPos.GetViewVector(0f, info.HeadingRad);
+        if (horizontal > 1e-6 && (heading.X * dx + heading.Z * dz) / horizontal >= MathF.Cos(DirectionalBeamHalfAngleRad))
+        {
+            float length = IntensityRangeBonus(info);
+            float fullBright = length * DirectionalBeamFullBrightFraction;
+            beam = distance <= fullBright ? 1f : (float)Math.Clamp(1 - (distance - fullBright) / (length - fullBright), 0, 1);
+        }
+        return MathF.Max(beam, CloseRangeBeamFactor(distance));
     }
 
     /// <summary>Close-range beam factor for the given distance: CloseRangeMinBeamFactor up to
