@@ -149,9 +149,7 @@ public class MeshData
 
 public class MeshRef : IDisposable
 {
-    public bool Disposed { get; private set; }
-
-    public void Dispose() => this.Disposed = true;
+    public void Dispose() { }
 }
 
 /// <summary>A recorded draw: the program used and its uniforms at that moment.</summary>

@@ -49,6 +49,8 @@ public class BeaconBlockTests
         Assert.Equal("refused", Refused("metalplate-gold", 0, 64, 9));
         Assert.Equal("used", Refused("stick 1 40", 0, 64, 9));
         Assert.Equal(1.25f, Beacon(session, 0, 64, 9).FuelHoursAtIgnition);
+        Assert.Contains("nothing happened; holding 1x game:log", session.Run("hold log 2 800", "use 0 64 9", "use 0 64 9"));
+        Assert.Equal(24f, Beacon(session, 0, 64, 9).FuelHoursAtIgnition);
 
         session.Run("hold oil 5", "use 0 64 5", "use 0 64 5", "use 0 64 5", "use 0 64 5");
         Assert.Contains("nothing happened; holding 1x game:oil", session.Run("use 0 64 5"));
