@@ -1,5 +1,4 @@
 using ProtoBuf;
-using Vintagestory.API.MathTools;
 
 namespace Seamarks.Beacon;
 
@@ -11,43 +10,35 @@ namespace Seamarks.Beacon;
 public class BeaconAddPacket
 {
     [ProtoMember(1)]
-    public int X;
+    public BeaconPosRef Pos = null!;
 
     [ProtoMember(2)]
-    public int Y;
-
-    [ProtoMember(3)]
-    public int Z;
-
-    [ProtoMember(4)]
     public BeaconTier Tier;
 
-    [ProtoMember(5)]
+    [ProtoMember(3)]
     public float FuelHoursAtIgnition;
 
-    [ProtoMember(6)]
+    [ProtoMember(4)]
     public double IgnitedAtTotalHours;
 
-    [ProtoMember(7)]
+    [ProtoMember(5)]
     public int PlateCount;
 
-    [ProtoMember(8)]
+    [ProtoMember(6)]
     public PlateMetal PlateMetal;
 
-    [ProtoMember(9)]
+    [ProtoMember(7)]
     public bool HasPrism;
 
-    [ProtoMember(10)]
+    [ProtoMember(8)]
     public bool MechanicalActive;
 
-    [ProtoMember(11)]
+    [ProtoMember(9)]
     public float HeadingRad;
 
     public static BeaconAddPacket From(BeaconInfo info) => new()
     {
-        X = info.Pos.X,
-        Y = info.Pos.Y,
-        Z = info.Pos.Z,
+        Pos = BeaconPosRef.From(info.Pos),
         Tier = info.Tier,
         FuelHoursAtIgnition = info.FuelHoursAtIgnition,
         IgnitedAtTotalHours = info.IgnitedAtTotalHours,
@@ -60,7 +51,7 @@ public class BeaconAddPacket
 
     public BeaconInfo ToBeaconInfo() => new()
     {
-        Pos = new BlockPos(this.X, this.Y, this.Z),
+        Pos = this.Pos.ToBlockPos(),
         Tier = this.Tier,
         FuelHoursAtIgnition = this.FuelHoursAtIgnition,
         IgnitedAtTotalHours = this.IgnitedAtTotalHours,
