@@ -43,8 +43,8 @@ public class SeamarksModSystem : ModSystem
     {
         // If no config file exists, the defaults are used and then written back, so the file
         // always exists after the first run.
-        var config = api.LoadModConfig<SeamarksConfig>("seamarksbeacons.json") ?? new SeamarksConfig();
-        api.StoreModConfig(config, "seamarksbeacons.json");
+        var config = api.LoadModConfig<SeamarksConfig>(SeamarksConfig.FileName) ?? new SeamarksConfig();
+        api.StoreModConfig(config, SeamarksConfig.FileName);
         // This rewrites the shared ByTier entries, so it must run before any beacon reads its
         // archetype stats.
         config.ApplyToArchetypes();
