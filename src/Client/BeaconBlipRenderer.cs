@@ -58,7 +58,7 @@ public sealed partial class BeaconBlipRenderer : IRenderer
     public bool LoadShader()
     {
         this.prog = this.capi.Shader.NewShaderProgram();
-        this.prog.AssetDomain = "seamarks";
+        this.prog.AssetDomain = SeamarksModSystem.Domain;
         this.prog.VertexShader = this.capi.Shader.NewShader(EnumShaderType.VertexShader);
         this.prog.FragmentShader = this.capi.Shader.NewShader(EnumShaderType.FragmentShader);
         this.capi.Shader.RegisterFileShaderProgram("beacon", this.prog);

@@ -15,7 +15,7 @@ public sealed class BeaconClientRegistry
 
     public BeaconClientRegistry(ICoreClientAPI capi)
     {
-        var channel = capi.Network.GetChannel("seamarks");
+        var channel = capi.Network.GetChannel(SeamarksModSystem.ChannelName);
 
         channel.SetMessageHandler<BeaconAddPacket>(this.OnAdd);
         channel.SetMessageHandler<BeaconRemovePacket>(this.OnRemove);

@@ -42,7 +42,7 @@ namespace Seamarks.Beacon.Client
         {
             this.capi = capi;
             this.client = client;
-            channel = capi.Network.GetChannel("seamarks");
+            channel = capi.Network.GetChannel(SeamarksModSystem.ChannelName);
             listenerId = capi.Event.RegisterGameTickListener(CheckGaze, PollIntervalMs);
         }
 

@@ -33,7 +33,7 @@ public sealed class BeaconServer : IDisposable
     public BeaconServer(ICoreServerAPI sapi)
     {
         this.sapi = sapi;
-        this.channel = sapi.Network.GetChannel("seamarks");
+        this.channel = sapi.Network.GetChannel(SeamarksModSystem.ChannelName);
 
         sapi.Event.PlayerNowPlaying += this.OnPlayerNowPlaying;
         sapi.Event.PlayerDisconnect += this.OnPlayerDisconnect;
