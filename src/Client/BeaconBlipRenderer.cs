@@ -1,7 +1,6 @@
 namespace Seamarks.Beacon.Client;
 
 using System;
-using System.Numerics;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;

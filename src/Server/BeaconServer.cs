@@ -3,7 +3,6 @@ namespace Seamarks.Beacon.Server;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProtoBuf;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
